@@ -8,7 +8,6 @@ using System.Runtime.Remoting.Proxies;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
-using KNmRrcesBD;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -43,6 +42,22 @@ namespace KNmRrcesBD.Tests
             string error;
             Assert.Equal(0, Login("secreto", out dataOut, out error));
             return server;
+        }
+
+        // AS_ApplyUpdates y AS_GetRecords como los llama el programa: OwnerData vacío, Params DBNull.
+        private static object Aplicar(Midas.IAppServer app, string proveedor, object delta)
+        {
+            int errores;
+            object owner = null;
+            object valor = app.AS_ApplyUpdates(proveedor, delta, 0, out errores, ref owner);
+            Assert.Equal(0, errores);
+            return valor;
+        }
+
+        private static object Leer(Midas.IAppServer app, string proveedor, out int recsOut)
+        {
+            object owner = null, parametros = DBNull.Value;
+            return app.AS_GetRecords(proveedor, -1, out recsOut, 0, null, ref parametros, ref owner);
         }
 
         private void Reiniciar(string clave)
@@ -89,11 +104,9 @@ namespace KNmRrcesBD.Tests
         public void AS_GetRecordsDevuelveLoAplicadoConAS_ApplyUpdates()
         {
             Midas.IAppServer app = Conectado();
-            int errores, recsOut;
-            object owner = null, parametros = DBNull.Value;
-            Assert.Equal(DBNull.Value, app.AS_ApplyUpdates("clientes", new object[] { "Ana", 25 }, 0, out errores, ref owner));
-            object registros = app.AS_GetRecords("clientes", -1, out recsOut, 0, null, ref parametros, ref owner);
-            Assert.Equal(new object[] { new object[] { "Ana", 25 } }, registros);
+            int recsOut;
+            Assert.Equal(DBNull.Value, Aplicar(app, "clientes", new object[] { "Ana", 25 }));
+            Assert.Equal(new object[] { new object[] { "Ana", 25 } }, Leer(app, "clientes", out recsOut));
             Assert.Equal(1, recsOut);
         }
 
@@ -101,9 +114,8 @@ namespace KNmRrcesBD.Tests
         public void OtrasLlamadasAlProveedor()
         {
             Midas.IAppServer app = Conectado();
-            int errores;
             object owner = null, parametros = new object[] { 1 };
-            app.AS_ApplyUpdates("pedidos", "P1", 0, out errores, ref owner);
+            Aplicar(app, "pedidos", "P1");
             Assert.Contains("pedidos", ((string)app.AS_GetProviderNames()).Split(','));
             Assert.Equal(new object[] { "pedidos", 1 }, app.AS_GetParams("pedidos", ref owner));
             Assert.Equal("P1", app.AS_RowRequest("pedidos", 0, 0, ref owner));
@@ -180,8 +192,7 @@ namespace KNmRrcesBD.Tests
         {
             Midas.IAppServer app = Conectado();
             int recsOut;
-            object owner = null, parametros = DBNull.Value;
-            COMException ex = Assert.Throws<COMException>(() => app.AS_GetRecords("noexiste", -1, out recsOut, 0, "", ref parametros, ref owner));
+            COMException ex = Assert.Throws<COMException>(() => Leer(app, "noexiste", out recsOut));
             Assert.Equal("Proveedor no existe: noexiste", ex.Message);
         }
 
@@ -189,13 +200,12 @@ namespace KNmRrcesBD.Tests
         public void AS_GetRecordsIngresaDeNuevoTrasReiniciarElServidor()
         {
             Midas.IAppServer app = Conectado();
-            int errores, recsOut;
-            object owner = null, parametros = DBNull.Value;
-            app.AS_ApplyUpdates("reinicio", "R1", 0, out errores, ref owner);
+            int recsOut;
+            Aplicar(app, "reinicio", "R1");
             Reiniciar("secreto");
-            Assert.Equal(new object[] { "R1" }, app.AS_GetRecords("reinicio", -1, out recsOut, 0, "", ref parametros, ref owner));
+            Assert.Equal(new object[] { "R1" }, Leer(app, "reinicio", out recsOut));
             Reiniciar("cambiada");
-            COMException ex = Assert.Throws<COMException>(() => app.AS_GetRecords("reinicio", -1, out recsOut, 0, "", ref parametros, ref owner));
+            COMException ex = Assert.Throws<COMException>(() => Leer(app, "reinicio", out recsOut));
             Assert.Equal("Usuario o clave no válidos", ex.Message);
         }
 
@@ -203,10 +213,8 @@ namespace KNmRrcesBD.Tests
         public void DBNullSeEnviaComoArregloConCadenaVacia()
         {
             Midas.IAppServer app = Conectado();
-            int errores, recsOut;
-            object owner = null, parametros = DBNull.Value, dataOut;
-            app.AS_ApplyUpdates("nulos", "N1", 0, out errores, ref owner);
-            app.AS_GetRecords("nulos", -1, out recsOut, 0, "", ref parametros, ref owner);
+            object dataOut;
+            Aplicar(app, "nulos", "N1");
             Assert.Equal(new object[] { "" }, app.AS_DataRequest("nulos", DBNull.Value));
             server.Generic(DBNull.Value, out dataOut);
             Assert.Equal(new object[] { "" }, dataOut);
