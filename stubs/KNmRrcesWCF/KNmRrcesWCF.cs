@@ -188,14 +188,14 @@ namespace KNmRrcesWCF
         {
             Imprimir("EjecutarSQL", pDataIN);
             string sentencia = pDataIN.Length == 0 ? "" : Convert.ToString(pDataIN[0]);
-            pDataOUT = new object[] { sentencia };
-            pStError = null;
             if (sentencia == "")
             {
                 pDataOUT = new object[0];
                 pStError = "Sentencia vacía";
                 return 1;
             }
+            pDataOUT = new object[] { sentencia };
+            pStError = null;
             return 0;
         }
     }
