@@ -7,7 +7,7 @@ namespace KNmRrcesBD
 [ComVisible(true), Guid("6C37D304-CF3E-4E66-9633-668C953BDADE")]
 public interface IKNmRrces
 {
-    void Set_Appserver(string valueA, string valueB);
+    void Set_Appserver(string servidor, string servicio);
     int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
     int Generic(object pDataIN, out object pDataOUT);
     DateTime BuscarFechaServidor();
@@ -26,8 +26,8 @@ public interface IKNmRrces
         private Object g_data_in;
         private Object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_servidor;
+        private string g_servicio;
         private string Message="El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 
         public KNmRrces()
@@ -37,19 +37,19 @@ public interface IKNmRrces
         private void InicializaServer()
         {
 
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_servidor, g_servicio);
             if (this.ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
                 throw new System.Runtime.InteropServices.COMException(g_Txterror);
             }
         }
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string servidor, string servicio)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_servidor = servidor;
+            g_servicio = servicio;
 
-            com = new KactusDiscovery.ServiceWrapper<KNmRrcesBD.ServiceReference.IAppServerService>(valueA, valueB).Channel;
+            com = new KactusDiscovery.ServiceWrapper<KNmRrcesBD.ServiceReference.IAppServerService>(servidor, servicio).Channel;
         }
 
 
