@@ -275,10 +275,10 @@ throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + Mes
             try
             {
                 g_data_in = p_data_in;
-                object[] dataOut = ((object[])p_data_in);
-                object[] dataOutR;
-                int ret = com.ProgramLogin(dataOut, out dataOutR, out p_txtError);                
-                p_data_out = dataOutR;
+                object[] dataIn = ((object[])p_data_in);
+                object[] dataOut;
+                int ret = com.ProgramLogin(dataIn, out dataOut, out p_txtError);                
+                p_data_out = dataOut;
                 return ret;
                 
             }
