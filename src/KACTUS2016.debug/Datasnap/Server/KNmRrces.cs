@@ -28,7 +28,7 @@ public interface IKNmRrces
         private string g_Txterror;
         private string g_servidor;
         private string g_servicio;
-        private string Message="El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+        private string MensajeInactividad="El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 
         public KNmRrces()
         {
@@ -163,7 +163,7 @@ public interface IKNmRrces
             }
             catch (TimeoutException e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -188,7 +188,7 @@ public interface IKNmRrces
             }
             catch (TimeoutException e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -213,7 +213,7 @@ public interface IKNmRrces
             }
             catch (TimeoutException e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -238,7 +238,7 @@ public interface IKNmRrces
             }
             catch (TimeoutException e)
             {
-                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + Message);
+                throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -262,7 +262,7 @@ public interface IKNmRrces
             }
             catch (TimeoutException e)
             {
-throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + Message);
+throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -329,11 +329,11 @@ throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + Mes
             }
             catch (CommunicationException e)
             {
-throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + Message);
+throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + MensajeInactividad);
             }
             catch (TimeoutException e)
             {
-throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + Message);
+throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -353,11 +353,11 @@ throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + Mes
             }
             catch (CommunicationException e)
             {
-throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + Message);
+throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException e)
             {
-throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + Message);
+throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -377,11 +377,11 @@ throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  
             }
             catch (CommunicationException e)
             {
-throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + Message);
+throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException e)
             {
-throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + Message);
+throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -404,11 +404,11 @@ throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  
             }
             catch (CommunicationException e)
             {
-throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + Message);
+throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException e)
             {
-throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + Message);
+throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -430,11 +430,11 @@ throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  
             }
             catch (CommunicationException e)
             {
-throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + Message);
+throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException e)
             {
-throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + Message);
+throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception ex)
             {
@@ -455,11 +455,11 @@ throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  
             }
             catch (CommunicationException e)
             {
-throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + Message);
+throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (TimeoutException e)
             {
-throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + Message);
+throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  " + MensajeInactividad);
             }
             catch (Exception ex)
             {
