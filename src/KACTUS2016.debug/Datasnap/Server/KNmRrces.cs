@@ -421,8 +421,7 @@ throw new System.Runtime.InteropServices.COMException(e.GetType().FullName + "  
             try
             {
                 object[] dataIn = (object[])pDataIN;
-                int ret = com.GenerarRMT(dataIn);                
-                return ret;
+                return com.GenerarRMT(dataIn);
             }
             catch (FaultException ex)
             {
